@@ -1,0 +1,29 @@
+using Microsoft.Xna.Framework;
+
+namespace Xbox360Game
+{
+    public class cComData
+    {
+        /// <summary>
+        /// Starting value of the top score to beat.
+        /// </summary>
+        public long highScoreNow = 1000000;
+        public cHighScore[] highScore = new cHighScore[10];
+        public string[] gamerTag = new string[5];
+
+        public byte gameMode;
+
+        public bool trial;
+        public int language;
+
+        public cComData()
+        {
+            // Fills every slot so the table never holds null entries before any score is recorded.
+            for (int i = 0; i < 10; i++)
+            {
+                cHighScore hs = new cHighScore();
+                this.highScore[i] = hs;
+            }
+        }
+    }
+}

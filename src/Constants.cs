@@ -174,7 +174,7 @@ namespace Xbox360Game
 
 enum TITLE : byte
 {
-    START = 1,
+    START = 3,
     SCORE,
     TUTO1,
     TUTO2,

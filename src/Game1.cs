@@ -157,7 +157,7 @@ namespace Xbox360Game
 
             //--- Black texture for fade
             uint[] buffer = new uint[1];
-            txFade = new Texture2D(GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            txFade = new Texture2D(GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             buffer[0] = 0xFF000000;
             txFade.SetData<uint>(buffer);
 
@@ -201,10 +201,6 @@ namespace Xbox360Game
             }
             //--- Exec Update()
             base.Update(gameTime);
-
-            // This runs after base.Update, so when the frame runs slow the trial flag reads false
-            // until the next frame reads it again.
-            if (gameTime.IsRunningSlowly) comData.trial = false;
         }
         void phaseBranch()
         {
@@ -1412,7 +1408,7 @@ namespace Xbox360Game
         }
         void updateFrm(GameTime gameTime)
         {
-            nowTime = gameTime.ElapsedRealTime.TotalMilliseconds;
+            nowTime = gameTime.ElapsedGameTime.TotalMilliseconds;
             if (updateTime < nowTime - pastTime)
             {
                 updateTime = nowTime - pastTime;
@@ -1430,7 +1426,7 @@ namespace Xbox360Game
         void drawFps(GameTime gameTime, SpriteBatch spriteBatch)
         {
             framePerSec++;
-            t += gameTime.ElapsedRealTime.TotalMilliseconds;
+            t += gameTime.ElapsedGameTime.TotalMilliseconds;
             // Counts frames in each second of real time; the count is reset every 1000 ms.
             if (t >= 1000)
             {

@@ -163,8 +163,8 @@ namespace Xbox360Game
             tex[(byte)TEX.BUTTON_B] = contentManager.Load<Texture2D>("img\\xboxControllerButtonB");
             tex[(byte)TEX.BUTTON_Y] = contentManager.Load<Texture2D>("img\\xboxControllerButtonY");
             tex[(byte)TEX.BUTTON_X] = contentManager.Load<Texture2D>("img\\xboxControllerButtonX");
-            tex[(byte)TEX.BUTTON_LB] = contentManager.Load<Texture2D>("img\\xboxControllerLeftShoulder");
-            tex[(byte)TEX.BUTTON_RB] = contentManager.Load<Texture2D>("img\\xboxControllerRightShoulder");
+            tex[(byte)TEX.BUTTON_L] = contentManager.Load<Texture2D>("img\\xboxControllerLeftShoulder");
+            tex[(byte)TEX.BUTTON_R] = contentManager.Load<Texture2D>("img\\xboxControllerRightShoulder");
             tex[(byte)TEX.TITLE] = contentManager.Load<Texture2D>("img\\gizmopuzzle");
             tex[(byte)TEX.CONTROL] = contentManager.Load<Texture2D>("img\\control_img");
 
@@ -318,7 +318,7 @@ namespace Xbox360Game
                         }
                     }
                     // The Easy route preview is rebuilt every drop frame.
-                    if (score.Difficulty == (byte)DIFF.EASY)
+                    if (score.Difficulty == (byte)DIFFICULTY.EASY)
                     {
                         waterRootSet();
                     }
@@ -1485,7 +1485,7 @@ namespace Xbox360Game
             }
             if (key.get_isPushDownKey(KeyDevice))
             {
-                if (score.Difficulty < (byte)DIFF.MAX - 1)
+                if (score.Difficulty < (byte)DIFFICULTY.MAX - 1)
                 {
                     score.Difficulty++;
                     Sound.title_select(64);
@@ -2035,7 +2035,7 @@ namespace Xbox360Game
         {
             string s = "";
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             s = string.Format("High Score : {0,11:d11}", ComData.highScoreNow);
 
@@ -2085,7 +2085,7 @@ namespace Xbox360Game
         {
             if (mainPhase != PHASE_NONE)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                 drawSprite(spriteBatch, TEX.RECTANGLE, 0, CHARA_SIZE, Color.White);
                 draw_waterMeter(spriteBatch);
                 draw_Present(spriteBatch);
@@ -2120,7 +2120,7 @@ namespace Xbox360Game
                     draw_pause(spriteBatch);
                 }
                 spriteBatch.End();
-                spriteBatch.Begin(SpriteBlendMode.Additive);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
                 draw_flowTaki(spriteBatch);
                 spriteBatch.End();
             }
@@ -2362,7 +2362,7 @@ namespace Xbox360Game
 
             drawSprite(spriteBatch, TEX.BK_WATER, 370, CHARA_SIZE * 10 + 30, Color.White);
 
-            spriteBatch.Draw(tex[(byte)Xbox360Game.TEX.WATER_METER],
+            spriteBatch.Draw(tex[(byte)TEX.WATER_METER],
                             new Vector2(px + CHARA_SIZE * 8 - 4, py + CHARA_SIZE * 10 + 40 + point),
                             new Rectangle(0, point, 50, 150 - point),
                             Color.White);
@@ -2602,7 +2602,7 @@ namespace Xbox360Game
             {
                 return;
             }
-            if (ComData.gameMode != (byte)GAMEMODE.SINGLE)
+            if (ComData.gameMode != Game1.MODE_SINGLE)
             {
                 return;
             }

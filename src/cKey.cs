@@ -416,7 +416,7 @@ namespace Xbox360Game
         /// counter stays at zero, so a held key fires on every poll. Example: chataring 10 fires on
         /// the first frame, then about 10 frames later, then every frame.
         /// </summary>
-        public bool get_isPushUpKey(byte dev, ushort chataring)
+        public bool get_isPushUpKey(byte dev, ushort chataring = 65535)
         {
             bool valReturn = false;
             cPushKey pushKey;
@@ -465,7 +465,7 @@ namespace Xbox360Game
             return valReturn;
         }
 
-        public bool get_isPushDownKey(byte dev, ushort chataring)
+        public bool get_isPushDownKey(byte dev, ushort chataring = 65535)
         {
             bool valReturn = false;
             cPushKey pushKey;
@@ -598,7 +598,7 @@ namespace Xbox360Game
             return valReturn;
         }
 
-        public bool get_isPushRollAKey(byte dev, ushort chataring)
+        public bool get_isPushRollAKey(byte dev, ushort chataring = 65535)
         {
             bool valReturn = false;
             cPushKey pushKey;
@@ -642,7 +642,7 @@ namespace Xbox360Game
             return valReturn;
         }
 
-        public bool get_isPushRollBKey(byte dev, ushort chataring)
+        public bool get_isPushRollBKey(byte dev, ushort chataring = 65535)
         {
             bool valReturn = false;
             cPushKey pushKey;
@@ -722,7 +722,7 @@ namespace Xbox360Game
             return valReturn;
         }
 
-        public bool get_isPushStartKey(byte dev, ushort chataring)
+        public bool get_isPushStartKey(byte dev, ushort chataring = 65535)
         {
             bool valReturn = false;
             cPushKey pushKey;
@@ -898,7 +898,7 @@ namespace Xbox360Game
             return valReturn;
         }
 
-        public bool get_isPushYKey(byte dev, ushort chataring)
+        public bool get_isPushYKey(byte dev, ushort chataring = 65535)
         {
             bool valReturn = false;
             cPushKey pushKey;

@@ -9,6 +9,11 @@ namespace Xbox360Game
     /// </summary>
     class cMap : IMapService
     {
+        public enum MAP_BLOCK : byte
+        {
+            EMPTY = 0,
+        }
+
         private byte kind;
 
         private Int16 fineX;

@@ -14,8 +14,10 @@ namespace Xbox360Game
 
 		public void thd_flow_taki()
 		{
+#if XBOX
 			System.Threading.Thread thread = System.Threading.Thread.CurrentThread;
 			thread.SetProcessorAffinity(new int[] { 4 });
+#endif
 
 			while (map.Water_flow > 0)
 			{
@@ -38,8 +40,10 @@ namespace Xbox360Game
 
 		public void thd_blo_gizmo()
 		{
+#if XBOX
 			System.Threading.Thread thread = System.Threading.Thread.CurrentThread;
 			thread.SetProcessorAffinity(new int[] { 5 });
+#endif
 
 			while (map.FineY < 500)
 			{

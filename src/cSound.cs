@@ -96,8 +96,8 @@ namespace Xbox360Game
         {
             audioEngine = new AudioEngine("Content/sound/gizmo3.xgs");
             waveBankSE = new WaveBank(audioEngine, "Content/sound/SE.xwb");
-            // BGM bank opened as a streaming bank with a 16-packet buffer.
-            waveBankBGM = new WaveBank(audioEngine, "Content/sound/BGM.xwb", 0, 16);
+            // BGM bank is loaded whole: MonoGame's DesktopGL cannot stream XACT wave banks.
+            waveBankBGM = new WaveBank(audioEngine, "Content/sound/BGM.xwb");
             soundBank = new SoundBank(audioEngine, "Content/sound/SE.xsb");
         }
 

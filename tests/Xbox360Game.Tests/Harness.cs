@@ -179,6 +179,8 @@ namespace Xbox360Game.Tests
             foreach (Pad p in pads) p.Dispose();
             Frames(1);
             Game.Dispose();
+            // Disposing a Game closes OpenAL but leaves it marked as started; let the next game open it again.
+            FieldOf(typeof(Microsoft.Xna.Framework.Audio.SoundEffect), "_systemState").SetValue(null, 0);
         }
 
         // --- reflection on private members, searched from the object's own type upward

@@ -128,7 +128,7 @@ namespace Xbox360Game.Tests
         public void Until(Func<bool> done, int max = 3000)
         {
             for (int i = 0; i < max && !done(); i++) Frames(1);
-            Assert.True(done(), "the game did not get there in " + max + " frames");
+            Assert.True(done(), "the game did not get there in " + max + " frames; phase " + Phase + "." + SubPhase + " mode " + ComData.gameMode);
         }
 
         public void Press(Pad pad, Button b, int hold = 2)
@@ -152,6 +152,7 @@ namespace Xbox360Game.Tests
         public void ToMenu()
         {
             Until(() => Phase == 2 && SubPhase == 1 && Idle);
+            Frames(1); // the menu reads every key once, so a press held before it counts as released
         }
 
         /// <summary>From the mode menu: picks the mode with pad 1 (and joins pad 2) and waits for play.</summary>

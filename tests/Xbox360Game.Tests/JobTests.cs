@@ -185,6 +185,28 @@ namespace Xbox360Game.Tests
             return d.Field(0);
         }
 
+        /// <summary>Makes the piece all blocks over two rows that it fills when it lands.</summary>
+        static void FillUnderPiece(cField f)
+        {
+            for (int i = 0; i < 4; i++) f.drop.now[i] = cField.MAP_BLOCK;
+            for (int c = 0; c < cField.MAPSIZE_X; c++)
+            {
+                if (c == f.drop.objX[0] || c == f.drop.objX[1]) continue;
+                f.map[c, 12].Kind = cField.MAP_BLOCK;
+                f.map[c, 13].Kind = cField.MAP_BLOCK;
+            }
+        }
+
+        /// <summary>Stacks the spawn columns to the top, so the piece cannot come down.</summary>
+        static void TopOut(cField f)
+        {
+            for (int y = 1; y < cField.MAPSIZE_Y; y++)
+            {
+                f.map[2, y].Kind = cField.MAP_BLOCK;
+                f.map[3, y].Kind = cField.MAP_BLOCK;
+            }
+        }
+
         [Fact]
         public void OnePlayer_PieceMovesRotatesAndRowsClear()
         {
@@ -211,14 +233,8 @@ namespace Xbox360Game.Tests
                 d.Press(pad, Button.A);
                 Assert.Equal(new byte[] { was[1], was[3], was[0], was[2] }, f.drop.now);
 
-                // Two rows full but for the piece's columns: landing clears both, and the field is empty.
-                for (int i = 0; i < 4; i++) f.drop.now[i] = cField.MAP_BLOCK;
-                for (int c = 0; c < cField.MAPSIZE_X; c++)
-                {
-                    if (c == f.drop.objX[0] || c == f.drop.objX[1]) continue;
-                    f.map[c, 12].Kind = cField.MAP_BLOCK;
-                    f.map[c, 13].Kind = cField.MAP_BLOCK;
-                }
+                // Landing clears both rows, and the field is empty.
+                FillUnderPiece(f);
                 pad.Set(Button.Down, true);
                 d.Until(() => f.score.Score > 0);
                 pad.Set(Button.Down, false);
@@ -235,11 +251,7 @@ namespace Xbox360Game.Tests
                 cField f = OnePlayer(d, pad);
                 Driver.Set(f.score, "score", 600000L);
                 Driver.Set(f.score, "score_for_draw", 600000L);
-                for (int y = 1; y < cField.MAPSIZE_Y; y++)
-                {
-                    f.map[2, y].Kind = cField.MAP_BLOCK;
-                    f.map[3, y].Kind = cField.MAP_BLOCK;
-                }
+                TopOut(f);
                 d.Until(() => Driver.FieldPhase(f) == cField.PHASE_GAMEEND_LOSE && Driver.Get<byte>(f, "subPhase") == 3
                     && Driver.Get<cDelay>(f, "delay").Count == 0);
                 Assert.True(Driver.Get<cMovieAb[]>(f, "movie")[1].Play);
@@ -335,22 +347,12 @@ namespace Xbox360Game.Tests
                     d.FieldTo(0, cField.PHASE_DROP);
                     d.FieldTo(1, cField.PHASE_DROP);
 
-                    for (int i = 0; i < 4; i++) f0.drop.now[i] = cField.MAP_BLOCK;
-                    for (int c = 0; c < cField.MAPSIZE_X; c++)
-                    {
-                        if (c == f0.drop.objX[0] || c == f0.drop.objX[1]) continue;
-                        f0.map[c, 12].Kind = cField.MAP_BLOCK;
-                        f0.map[c, 13].Kind = cField.MAP_BLOCK;
-                    }
+                    FillUnderPiece(f0);
                     one.Set(Button.Down, true);
                     d.Until(() => Driver.Get<byte>(f1, "stock_block") == 1);
                     one.Set(Button.Down, false);
 
-                    for (int y = 1; y < cField.MAPSIZE_Y; y++)
-                    {
-                        f1.map[2, y].Kind = cField.MAP_BLOCK;
-                        f1.map[3, y].Kind = cField.MAP_BLOCK;
-                    }
+                    TopOut(f1);
                     d.Until(() => Driver.FieldPhase(f0) == cField.PHASE_GAMEEND_WIN && Driver.Get<byte>(f0, "subPhase") == 4);
                     Assert.Equal(cField.PHASE_GAMEEND_LOSE, Driver.FieldPhase(f1));
                     Assert.True(Driver.Get<cMovieAb[]>(f0, "movie")[2].Play);

@@ -1376,7 +1376,7 @@ namespace Xbox360Game
         public bool get_existsField(byte kind, ref byte x, ref byte y)
         {
             bool ret = false;
-            for (int j = MAPSIZE_Y_1; j >= 0; j--)
+            for (int j = MAPSIZE_Y_1; j >= 0 && !ret; j--)
             {
                 for (byte i = 0; i < MAPSIZE_X; i++)
                 {

@@ -304,6 +304,14 @@ namespace Xbox360Game.Tests
                 Assert.Equal(cField.MAP_GIZMO, f.map[4, 10].Kind);
                 Assert.Equal(1, f.score.Combo);
                 Assert.False(f.score.GizmoAllClear);
+
+                // Of two drops of one kind, the lower flows first.
+                f.clearField();
+                f.map[1, 5].Kind = cField.MAP_WATER_LEFT;
+                f.map[3, 12].Kind = cField.MAP_WATER_LEFT;
+                Driver.Call(f, "start_flow_water");
+                Assert.Equal(cField.MAP_NONE, f.map[3, 12].Kind);
+                Assert.Equal(cField.MAP_WATER_LEFT, f.map[1, 5].Kind);
             });
         }
 

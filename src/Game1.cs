@@ -1298,7 +1298,7 @@ namespace Xbox360Game
                             KeyBoardReq[i] = true;
                         }
                     }
-                    
+                    break;
                 }
             }
         }

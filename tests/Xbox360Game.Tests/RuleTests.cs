@@ -233,6 +233,13 @@ namespace Xbox360Game.Tests
                     Assert.Equal("Az09@_-. abcdef", enter(""));
                     Assert.Equal("Az09@_-. abcdef", enter("semi;colon\n"));
                     Assert.True(Driver.Get<bool[]>(d.Game, "KeyBoardReq")[0]);
+
+                    // With both fields waiting, the name goes to the first; the second keeps its request.
+                    d.Field(1).KeyDevice = 2;
+                    Driver.Get<bool[]>(d.Game, "KeyBoardReq")[1] = true;
+                    Assert.Equal("First", enter("First\n"));
+                    Assert.Equal("noname", d.ComData.gamerTag[2]);
+                    Assert.True(Driver.Get<bool[]>(d.Game, "KeyBoardReq")[1]);
                 }
             });
         }

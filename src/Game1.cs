@@ -1039,6 +1039,7 @@ namespace Xbox360Game
         {
             //--- Set storageDevice (Information for drive where data is storage )
             storageDevice = Guide.EndShowStorageDeviceSelector(ar);
+            bool loaded = false;
             // A null device means the player cancelled the selector; the table then stays in
             // memory only, and storageComp stays false.
             if (storageDevice != null)
@@ -1085,6 +1086,7 @@ namespace Xbox360Game
                             set_highScore();
                         }
                         fs.Close();
+                        loaded = true;
                         comData.highScoreNow = comData.highScore[0].score;
                     }
                     container.Dispose();
@@ -1097,10 +1099,10 @@ namespace Xbox360Game
                 }
             }
             // Writes back a score that an earlier save could not store because no device was
-            // chosen.
+            // chosen; the table still holds it unless the table was just read from the file.
             if (myHighScore != null)
             {
-                saveHighScore(comData.highScore, myHighScore);
+                saveHighScore(comData.highScore, loaded ? myHighScore : null);
                 myHighScore = null;
             }
             // Phase 1 of the main loop waits on this flag, so the game only leaves the startup

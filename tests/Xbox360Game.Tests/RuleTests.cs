@@ -181,7 +181,7 @@ namespace Xbox360Game.Tests
         }
 
         [Fact]
-        public void HighScore_InsertRanksBelowEqualsDropsTheLastAndABadFileRestoresDefaults()
+        public void HighScore_InsertRanksBelowEqualsDropsTheLastSavesAPendingScoreOnceAndABadFileRestoresDefaults()
         {
             GameThread.Run(() =>
             {
@@ -200,6 +200,15 @@ namespace Xbox360Game.Tests
                     Assert.Equal("Top", table[0].acount);
                     Assert.Equal("Nova42", table[1].acount);
                     Assert.Equal(70000, table[9].score);
+
+                    // A score saved with no device is written once when a device is chosen.
+                    Driver.Set(d.Game, "storageDevice", null);
+                    File.Delete(d.SaveFile);
+                    Driver.Call(d.Game, "saveHighScore", table, new cHighScore { score = 6000000, acount = "Late" });
+                    d.Frames(2);
+                    Assert.Equal("Late", table[0].acount);
+                    Assert.Equal("Top", table[1].acount);
+                    Assert.True(File.Exists(d.SaveFile));
                     root = d.SaveRoot;
                     File.WriteAllBytes(d.SaveFile, new byte[] { 1, 2, 3 });
                 }

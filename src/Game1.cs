@@ -1212,17 +1212,29 @@ namespace Xbox360Game
                         ret = 0;
                         // OpenOrCreate does not truncate; every record is rewritten in the same
                         // order, name strings written length-prefixed.
-                        FileStream fs = File.Open(file, FileMode.OpenOrCreate, FileAccess.Write);
-                        BinaryWriter bWrite = new BinaryWriter(fs);
-                        // The file holds exactly ten records of an Int64 score followed by a name
-                        // string; the loader reads the same layout.
-                        for (int i = 0; i < 10; i++)
+                        FileStream fs = null;
+                        try
                         {
-                            bWrite.Write(highScore[i].score);
-                            bWrite.Write(highScore[i].acount);
+                            fs = File.Open(file, FileMode.OpenOrCreate, FileAccess.Write);
+                            BinaryWriter bWrite = new BinaryWriter(fs);
+                            // The file holds exactly ten records of an Int64 score followed by a
+                            // name string; the loader reads the same layout.
+                            for (int i = 0; i < 10; i++)
+                            {
+                                bWrite.Write(highScore[i].score);
+                                bWrite.Write(highScore[i].acount);
+                            }
                         }
-                        fs.Close();
-                        container.Dispose();
+                        catch
+                        {
+                            // A failed write is a failed save, as when no container opens.
+                            ret = -1;
+                        }
+                        finally
+                        {
+                            if (fs != null) fs.Close();
+                            container.Dispose();
+                        }
                     }
                 }
             }

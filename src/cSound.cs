@@ -166,17 +166,17 @@ namespace Xbox360Game
 
         public void title_select(byte pan)
         {
-            play(ref seCue, (string)"gz_title_select", pan);
+            play(ref seCue, "gz_title_select", pan);
         }
 
         public void title_start(byte pan)
         {
-            play(ref seCue, (string)"gz_title_start", pan);
+            play(ref seCue, "gz_title_start", pan);
         }
         
         public void readygo(byte pan)
         {
-            play(ref waterCue, (string)"gz_readygo", pan);
+            play(ref waterCue, "gz_readygo", pan);
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace Xbox360Game
         }
         public void starAppear(byte pan)
         {
-            play(ref starCue, (string)"gz_star_appear", pan);
+            play(ref starCue, "gz_star_appear", pan);
             // starCue is set by the play call just above, so it is non-null here.
             starCue.SetVariable("Volume", 127.0f);
         }
@@ -269,7 +269,7 @@ namespace Xbox360Game
 
         public void water_start(byte pan)
         {
-            play(ref waterCue, (string)"gz_water_flow", pan);
+            play(ref waterCue, "gz_water_flow", pan);
         }
 
         public void water_stop()
@@ -294,19 +294,19 @@ namespace Xbox360Game
         public void water_end(byte pan)
         {
             water_stop();
-            play(ref seCue, (string)"gz_water_end", pan);
+            play(ref seCue, "gz_water_end", pan);
         }
 
         public void dropMove(byte pan)
         {
-            play(ref seCue, (string)"gz_move", pan);
+            play(ref seCue, "gz_move", pan);
         }
 
         public void dropRoll(byte pan)
         {
             if (chattaling == 0)
             {
-                play(ref seCue, (string)"gz_roll", pan);
+                play(ref seCue, "gz_roll", pan);
                 chattaling = 1;
             }
         }
@@ -324,14 +324,14 @@ namespace Xbox360Game
         {
             if (!already_drop)
             {
-                play(ref seCue, (string)"gz_drop", pan);
+                play(ref seCue, "gz_drop", pan);
                 already_drop = true;
             }
         }
 
         public void getStar(byte pan)
         {
-            play(ref seCue, (string)"gz_getStar", pan);
+            play(ref seCue, "gz_getStar", pan);
         }
 
         public void set_delete_block()
@@ -343,19 +343,19 @@ namespace Xbox360Game
         {
             if (bDelete_block)
             {
-                play(ref seCue, (string)"gz_block", pan);
+                play(ref seCue, "gz_block", pan);
                 bDelete_block = false;
             }
         }
 
         public void gizmo_blow(byte pan)
         {
-            play(ref gizmoCue, (string)"gz_gizmo_blow", pan);
+            play(ref gizmoCue, "gz_gizmo_blow", pan);
         }
 
         public void erase_block(byte pan)
         {
-            play(ref seCue, (string)"gz_erase_block", pan);
+            play(ref seCue, "gz_erase_block", pan);
         }
 
         public void comboBonus(byte pan, byte combo)
@@ -363,50 +363,50 @@ namespace Xbox360Game
             switch (combo)
             {
                 case (int)COMBO_BONUS.YEAH:
-                    play(ref seCue, (string)"gz_comboBonus1", pan);
+                    play(ref seCue, "gz_comboBonus1", pan);
                     break;
                 case (int)COMBO_BONUS.AMAZING:
-                    play(ref seCue, (string)"gz_comboBonus2", pan);
+                    play(ref seCue, "gz_comboBonus2", pan);
                     break;
             }
         }
 
         public void AllClearBonus(byte pan)
         {
-            play(ref seCue, (string)"gz_all_clear", pan);
+            play(ref seCue, "gz_all_clear", pan);
         }
 
         public void HighScore(byte pan)
         {
-            play(ref seCue, (string)"gz_gizmo_clear", pan);
+            play(ref seCue, "gz_gizmo_clear", pan);
         }
 
         public void pause(byte pan, bool flag)
         {
             if (flag)
             {
-                play(ref seCue, (string)"gz_pause", pan);
+                play(ref seCue, "gz_pause", pan);
             }
         }
 
         public void stock_block(byte pan)
         {
-            play(ref seCue, (string)"gz_stock_block", pan);
+            play(ref seCue, "gz_stock_block", pan);
         }
 
         public void stock_gizmo(byte pan)
         {
-            play(ref seCue, (string)"gz_stock_gizmo", pan);
+            play(ref seCue, "gz_stock_gizmo", pan);
         }
 
         public void win(byte pan)
         {
-            play(ref seCue, (string)"gz_win", pan);
+            play(ref seCue, "gz_win", pan);
         }
 
         public void lose(byte pan)
         {
-            play(ref seCue, (string)"gz_lose", pan);
+            play(ref seCue, "gz_lose", pan);
         }
 
 

@@ -61,7 +61,7 @@ namespace Xbox360Game
         cKey key;
         public byte KeyDevice;  //どのパッドが押されたか
         public PlayerIndex playerIndex;
-        Texture2D[] tex = new Texture2D[39];
+        Texture2D[] tex = new Texture2D[(int)TEX.FINAL];
         cMovieAb[] movie = new cMovieAb[MOVIE_MAX];
         int px;
         int py;
@@ -142,17 +142,17 @@ namespace Xbox360Game
             tex[(byte)TEX.WATER_RIGHT1] = contentManager.Load<Texture2D>("img\\water_right");
             tex[(byte)TEX.STAR1] = contentManager.Load<Texture2D>("img\\star1");
             tex[(byte)TEX.STAR2] = contentManager.Load<Texture2D>("img\\star1_white");
-            tex[(byte)TEX.WATER1 + 5] = contentManager.Load<Texture2D>("img\\rectangle");
+            tex[(byte)TEX.RECTANGLE] = contentManager.Load<Texture2D>("img\\rectangle");
             tex[(byte)TEX.WATER_METER] = contentManager.Load<Texture2D>("img\\water_meter");
 
-            tex[(byte)TEX.WATER1 + 6] = contentManager.Load<Texture2D>("img\\water_flow1");
-            tex[(byte)TEX.WATER1 + 7] = contentManager.Load<Texture2D>("img\\water_flow2");
-            tex[(byte)TEX.WATER1 + 8] = contentManager.Load<Texture2D>("img\\water_flow3");
-            tex[(byte)TEX.WATER1 + 9] = contentManager.Load<Texture2D>("img\\water_flow4");
-            tex[(byte)TEX.WATER1 + 10] = contentManager.Load<Texture2D>("img\\water_flow5");
-            tex[(byte)TEX.WATER1 + 11] = contentManager.Load<Texture2D>("img\\water_flow6");
-            tex[(byte)TEX.WATER1 + 12] = contentManager.Load<Texture2D>("img\\water_flow7");
-            tex[(byte)TEX.WATER1 + 13] = contentManager.Load<Texture2D>("img\\water_flow8");
+            tex[(byte)TEX.WATER_FLOW1] = contentManager.Load<Texture2D>("img\\water_flow1");
+            tex[(byte)TEX.WATER_FLOW2] = contentManager.Load<Texture2D>("img\\water_flow2");
+            tex[(byte)TEX.WATER_FLOW3] = contentManager.Load<Texture2D>("img\\water_flow3");
+            tex[(byte)TEX.WATER_FLOW4] = contentManager.Load<Texture2D>("img\\water_flow4");
+            tex[(byte)TEX.WATER_FLOW5] = contentManager.Load<Texture2D>("img\\water_flow5");
+            tex[(byte)TEX.WATER_FLOW6] = contentManager.Load<Texture2D>("img\\water_flow6");
+            tex[(byte)TEX.WATER_FLOW7] = contentManager.Load<Texture2D>("img\\water_flow7");
+            tex[(byte)TEX.WATER_FLOW8] = contentManager.Load<Texture2D>("img\\water_flow8");
 
             tex[(byte)TEX.READY] = contentManager.Load<Texture2D>("img\\ready");
             tex[(byte)TEX.GO] = contentManager.Load<Texture2D>("img\\go");
@@ -1459,8 +1459,7 @@ namespace Xbox360Game
                 {
                     if (stock_gizmo > 0)
                     {
-                        // Uses the literal 6, which matches MAPSIZE_X.
-                        byte x = (byte)((i + stock_gizmo_rx) % 6);
+                        byte x = (byte)((i + stock_gizmo_rx) % MAPSIZE_X);
                         if (map[x, 0].Kind == MAP_NONE)
                         {
                             map[x, 0].Kind = MAP_GIZMO;
@@ -1485,7 +1484,7 @@ namespace Xbox360Game
             }
             if (key.get_isPushDownKey(KeyDevice))
             {
-                if (score.Difficulty < (byte)DIFFICULTY.MAX - 1)
+                if (score.Difficulty < (byte)DIFFICULTY.MAX_1)
                 {
                     score.Difficulty++;
                     Sound.title_select(64);
@@ -1688,7 +1687,7 @@ namespace Xbox360Game
 
         bool isVSmode()
         {
-            return (ComData.gameMode == 2);
+            return (ComData.gameMode == Game1.MODE_VS);
         }
 
         /// <summary>
@@ -2044,7 +2043,7 @@ namespace Xbox360Game
 
             switch (subPhase)
             {
-                case 2:
+                case (byte)TITLE.SCORE - 2:
                     drawSprite(spriteBatch, TEX.TITLE, 300, 50, Color.White);
                     draw_title_score(spriteBatch, subPhase, ComData);
                     break;
@@ -2338,7 +2337,7 @@ namespace Xbox360Game
                 {
                     if (map[i, j].Water_flow > 0)
                     {
-                        draw_FieldSprite(spriteBatch, (TEX)((byte)TEX.WATER1 + 6 + img[map[i, j].Water_flow]), i, j, 1, 1,
+                        draw_FieldSprite(spriteBatch, (TEX)((byte)TEX.WATER_FLOW1 + img[map[i, j].Water_flow]), i, j, 1, 1,
                                              0, 0,
                                              map[i, j].Red, map[i, j].Green, map[i, j].Blue, 255);
                     }
@@ -2369,7 +2368,7 @@ namespace Xbox360Game
             TEX kind = TEX.GIZMO1;
             byte randX = 0;
             byte randY = 0;
-            if (score.Bust_gizmo > 0 && water.Kind != 0)
+            if (score.Bust_gizmo > 0 && water.Kind != MAP_NONE)
             {
                 Random r = new Random();
                 randX = (byte)(r.Next() % 10);

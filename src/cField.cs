@@ -110,8 +110,7 @@ namespace Xbox360Game
             {
                 for (int j = 0; j < MAPSIZE_Y; j++)
                 {
-                    cMap m = new cMap();
-                    map[i, j] = m;
+                    map[i, j] = new cMap();
                 }
             }
             px = 0;
@@ -198,7 +197,7 @@ namespace Xbox360Game
 
         public void InitPhase()
         {
-            setGamePhase((byte)Xbox360Game.cField.PHASE_NONE);
+            setGamePhase(PHASE_NONE);
             delay.set(0);
         }
 
@@ -694,10 +693,10 @@ namespace Xbox360Game
                     if (flag_end)
                     {
                         byte unit = 0;
-                        short foo = map[i, j].FineY;
+                        short fineY = map[i, j].FineY;
                         // FineY steps by 24 toward CHARA_SIZE 48, so a cell moves one row every
                         // two calls.
-                        if (value_hokan(ref unit, ref foo, CHARA_SIZE, 24))
+                        if (value_hokan(ref unit, ref fineY, CHARA_SIZE, 24))
                         {
                             if (j != 0)
                             {
@@ -718,7 +717,7 @@ namespace Xbox360Game
                         {
                             ret = false;
                         }
-                        map[i, j].FineY = foo;
+                        map[i, j].FineY = fineY;
                     }
                 }
             }
@@ -770,7 +769,7 @@ namespace Xbox360Game
                 bool isrow = true;
                 for (byte x = 0; x < MAPSIZE_X; x++)
                 {
-                    if (((byte)map[x, y].Kind) != MAP_BLOCK)
+                    if (map[x, y].Kind != MAP_BLOCK)
                     {
                         isrow = false;
                         break;
@@ -846,7 +845,7 @@ namespace Xbox360Game
                     {
                         // Each frame keeps 85% of alpha. Once the integer alpha drops below 1 the
                         // cell is reset, so this ends after a few dozen frames.
-                        map[i, j].Alpha = (byte)(((double)(map[i, j].Alpha)) * 0.85);
+                        map[i, j].Alpha = (byte)(map[i, j].Alpha * 0.85);
                         if (map[i, j].Alpha < 1)
                         {
                             map[i, j].init_cMap();
@@ -1230,7 +1229,7 @@ namespace Xbox360Game
             {
                 drop.waterRootAlpha = 255;
             }
-            drop.waterRootAlpha = (byte)(((double)drop.waterRootAlpha) * 0.985);
+            drop.waterRootAlpha = (byte)(drop.waterRootAlpha * 0.985);
         }
 
         /// <summary>
@@ -2088,7 +2087,7 @@ namespace Xbox360Game
                 drawSprite(spriteBatch, TEX.RECTANGLE, 0, CHARA_SIZE, Color.White);
                 draw_waterMeter(spriteBatch);
                 draw_Present(spriteBatch);
-                if (mainPhase != (byte)Xbox360Game.cField.PHASE_GAMEEND_WIN)
+                if (mainPhase != PHASE_GAMEEND_WIN)
                 {
                     draw_dropObject(spriteBatch);
                 }
@@ -2127,7 +2126,7 @@ namespace Xbox360Game
 
         private void draw_difficulty(SpriteBatch spriteBatch)
         {
-            if (mainPhase != (byte)PHASE_DIFFICULTY)
+            if (mainPhase != PHASE_DIFFICULTY)
             {
                 return;
             }
@@ -2382,7 +2381,7 @@ namespace Xbox360Game
 
         public void draw_movie(SpriteBatch spriteBatch)
         {
-            for (byte i = 0; i < (byte)MOVIE_MAX; i++)
+            for (byte i = 0; i < MOVIE_MAX; i++)
             {
                 // The movie Sprite value is cast straight to TEX, so it must be a loaded texture
                 // index.

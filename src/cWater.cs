@@ -4,8 +4,8 @@ using System.Threading;
 namespace Xbox360Game
 {
     /// <summary>
-    /// Falling water piece: board cell (x, y) plus a fine pixel offset toward the next cell; kind 6
-    /// and 7 are the two orientations toggled by changeVector.
+    /// Falling water piece: board cell (x, y) plus a fine pixel offset toward the next cell; kinds
+    /// MAP_WATER_LEFT and MAP_WATER_RIGHT are the two orientations toggled by changeVector.
     /// </summary>
     class cWater : cField
     {
@@ -17,10 +17,10 @@ namespace Xbox360Game
         private Int16 fineX;
         private Int16 fineY;
         /// <summary>
-        /// Sized 6 by 14 to match the board that get_existsTaki scans.
+        /// Sized MAPSIZE_X by MAPSIZE_Y to match the board that get_existsTaki scans.
         /// </summary>
-        Thread[,] waterThreads = new Thread[6, 14];
-        Thread[,] gizmoThreads = new Thread[6, 14];
+        Thread[,] waterThreads = new Thread[MAPSIZE_X, MAPSIZE_Y];
+        Thread[,] gizmoThreads = new Thread[MAPSIZE_X, MAPSIZE_Y];
         public byte turnCount;
 
         public cWater()
@@ -72,18 +72,18 @@ namespace Xbox360Game
         }
 
         /// <summary>
-        /// Any kind other than 6 becomes 6, so a piece of another kind is forced into the 6/7 cycle
-        /// on its first turn.
+        /// Any kind other than MAP_WATER_LEFT becomes MAP_WATER_LEFT, so a piece of another kind is
+        /// forced into the left/right cycle on its first turn.
         /// </summary>
         public void changeVector()
         {
-            if (kind == 6)
+            if (kind == MAP_WATER_LEFT)
             {
-                kind = 7;
+                kind = MAP_WATER_RIGHT;
             }
             else
             {
-                kind = 6;
+                kind = MAP_WATER_LEFT;
             }
             // turnCount is cleared by set and by moveDown, so it counts turns made since the piece
             // last stepped down.
@@ -91,12 +91,12 @@ namespace Xbox360Game
         }
 
         /// <summary>
-        /// Passes -8 as the step and 48 as the span to value_hokan; the cell index and fine offset
+        /// Passes -8 as the step and CHARA_SIZE as the span to value_hokan; the cell index and fine offset
         /// are updated by reference, and the result of value_hokan is returned unchanged.
         /// </summary>
         public bool moveLeft()
         {
-            if (value_hokan(ref x, ref fineX, 48, -8))
+            if (value_hokan(ref x, ref fineX, CHARA_SIZE, -8))
             {
                 return true;
             }
@@ -105,7 +105,7 @@ namespace Xbox360Game
 
         public bool moveRight()
         {
-            if (value_hokan(ref x, ref fineX, 48, 8))
+            if (value_hokan(ref x, ref fineX, CHARA_SIZE, 8))
             {
                 return true;
             }
@@ -118,7 +118,7 @@ namespace Xbox360Game
         public bool moveDown()
         {
             turnCount = 0;
-            if (value_hokan(ref y, ref fineY, 48, 8))
+            if (value_hokan(ref y, ref fineY, CHARA_SIZE, 8))
             {
                 return true;
             }
@@ -131,9 +131,9 @@ namespace Xbox360Game
         /// </summary>
         public void gizmo_set(cMap[,] map, byte x, byte y)
         {
-            cGizmoThread cGTh = new cGizmoThread(map[x, y]);
-            System.Threading.Thread cGTTh = new Thread(cGTh.thd_blo_gizmo);
-            cGTTh.Start();
+            cGizmoThread gizmo = new cGizmoThread(map[x, y]);
+            Thread thd_gizmo = new Thread(gizmo.thd_blo_gizmo);
+            thd_gizmo.Start();
         }
 
         public void taki_set(cMap[,] map, byte x, byte y)
@@ -142,25 +142,25 @@ namespace Xbox360Game
             Thread thd_taki = new Thread(taki.thd_flow_taki);
             // Water_flow is set before the thread starts, so get_existsTaki already reports this
             // cell while the thread is starting up.
-            map[x, y].Water_flow = 31;
+            map[x, y].Water_flow = TAKI_NUM_1;
             thd_taki.Start();
         }
 
         /// <summary>
-        /// Returns true as soon as any cell of the 6 by 14 board has Water_flow above zero; setting
-        /// a to 6 ends the outer loop after the inner break.
+        /// Returns true as soon as any cell of the board has Water_flow above zero; setting a to
+        /// MAPSIZE_X ends the outer loop after the inner break.
         /// </summary>
         public bool get_existsTaki(cMap[,] Map)
         {
             bool valReturn = false;
-            for (byte a = 0; a < 6; a++)
+            for (byte a = 0; a < MAPSIZE_X; a++)
             {
-                for (byte b = 0; b < 14; b++)
+                for (byte b = 0; b < MAPSIZE_Y; b++)
                 {
                     if (Map[a, b].Water_flow > 0)
                     {
                         valReturn = true;
-                        a = 6;
+                        a = MAPSIZE_X;
                         break;
                     }
                 }

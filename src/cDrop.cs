@@ -200,7 +200,7 @@ namespace Xbox360Game
             dropObjectCount();
             // Fresh generator seeded from a counter, so consecutive calls differ even within the
             // same tick.
-            Random rand = new Random((int)seed++);
+            Random rand = new Random(seed++);
 
             // r picks which of the four slots gets the first colour; & 3 wraps so every slot is
             // written exactly once.
@@ -367,14 +367,14 @@ namespace Xbox360Game
             byte limitX = 0;
             byte upShift = 0;
 
-            // With an empty right column the left column may reach column 6.
+            // With an empty right column the left column may reach the last column.
             if (now[1] == (int)BLOCK_COLOR.NONE && now[3] == (int)BLOCK_COLOR.NONE)
             {
-                limitX = 6;
+                limitX = MAPSIZE_X;
             }
             else
             {
-                limitX = 5;
+                limitX = MAPSIZE_X_1;
             }
             if (objX[1] >= limitX)
             {
@@ -479,7 +479,7 @@ namespace Xbox360Game
                 {
                     // Rotation is refused if any newly occupied cell overlaps a non-empty map
                     // cell; now is left unchanged.
-                    if (map[(int)objX[i], (int)objY[i]].Kind != (byte)cMap.MAP_BLOCK.EMPTY)
+                    if (map[objX[i], objY[i]].Kind != (byte)cMap.MAP_BLOCK.EMPTY)
                     {
                         flag = false;
                         break;
@@ -536,11 +536,11 @@ namespace Xbox360Game
             // at the bottom.
             if (now[(int)DROP.LD] == (int)BLOCK_COLOR.NONE && now[(int)DROP.RD] == (int)BLOCK_COLOR.NONE)
             {
-                limitY = 13;
+                limitY = MAPSIZE_Y_1;
             }
             else
             {
-                limitY = 12;
+                limitY = MAPSIZE_Y_2;
             }
 
             if (objY[(int)DROP.LD] > limitY)

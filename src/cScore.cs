@@ -169,7 +169,7 @@ namespace Xbox360Game
         private ushort count_starFlag = 1;		//スターフィールドが発生する基礎の数
 
         //難易度設定に応じて変動するもの
-        private ushort difficulty = 1;           // 難易度設定 0:EASY 1:NORMAL 2:HARD 3:HELL
+        private ushort difficulty = (ushort)DIFFICULTY.NORMAL;           // 難易度設定 0:EASY 1:NORMAL 2:HARD 3:HELL
 
         public long Unit_gizmo_all_clear
         {
@@ -309,7 +309,7 @@ namespace Xbox360Game
             Bust_gizmo_total = 0;
 
             // Difficulty resets to NORMAL on every new game.
-            difficulty = 1;
+            difficulty = (ushort)DIFFICULTY.NORMAL;
             init_unit_score();
         }
 
@@ -334,7 +334,7 @@ namespace Xbox360Game
         public void init_difficulty(bool vsmode)
         {
             // Tables are indexed by difficulty 0..3; a larger value throws IndexOutOfRange.
-            ushort[] needGzFlag = { 100, 200, 300, 400 };
+            ushort[] needGzFlag = { (ushort)STAR_COUNT_GIZMO.EASY, (ushort)STAR_COUNT_GIZMO.NORMAL, (ushort)STAR_COUNT_GIZMO.HARD, (ushort)STAR_COUNT_GIZMO.HELL };
             ushort[] levelTable = { (ushort)LEVEL.EASY, (ushort)LEVEL.NORMAL, (ushort)LEVEL.HARD, (ushort)LEVEL.HELL };
             long[] starTable = { (long)STAR_BONUS.EASY, (long)STAR_BONUS.NORMAL, (long)STAR_BONUS.HARD, (long)STAR_BONUS.HELL };
 
@@ -346,7 +346,7 @@ namespace Xbox360Game
             }
             else
             {
-                count_starFlag = 50;
+                count_starFlag = (ushort)STAR_COUNT_GIZMO.VS;
                 level = (long)LEVEL.VS;
                 unit_star_bonus = (long)STAR_BONUS.VS;
             }

@@ -127,8 +127,8 @@ namespace Xbox360Game
         private const UInt16 SERVICE_BLOCK = 500;
 
         // 各ユニットあたりの加算点：ガジェット系
-        private const UInt16 UNIT_COSMO = 100;
-        private const UInt16 SERVICE_COSMO = 50;
+        private const UInt16 UNIT_GIZMO = 100;
+        private const UInt16 SERVICE_GIZMO = 50;
 
         // 全消しボーナス
         private const Int64 UNIT_ALL_CLEAR = 50000;
@@ -378,7 +378,7 @@ namespace Xbox360Game
             for (byte i = 0; i < gizmo; i++)
             {
                 // 3 gizmos give 100 + 150 + 200 = 450.
-                ret += (ushort)(UNIT_COSMO + (i * SERVICE_COSMO));
+                ret += (ushort)(UNIT_GIZMO + (i * SERVICE_GIZMO));
             }
             return ret;
         }

@@ -27,7 +27,7 @@ namespace Xbox360Game
 
         GraphicsDeviceManager graphicsDeviceManager;
         public SpriteBatch spriteBatch;
-        Texture2D[] txBack = new Texture2D[9];
+        Texture2D[] txBack = new Texture2D[bgNum];
         Texture2D txFade;
         const byte bgNum = 9;
         Texture2D txBackTrial;
@@ -85,8 +85,8 @@ namespace Xbox360Game
             //--- Screen resolution 
             graphicsDeviceManager = new GraphicsDeviceManager(this);
 
-            graphicsDeviceManager.PreferredBackBufferWidth = 1280;
-            graphicsDeviceManager.PreferredBackBufferHeight = 720;
+            graphicsDeviceManager.PreferredBackBufferWidth = (int)SCREEN.WIDTH;
+            graphicsDeviceManager.PreferredBackBufferHeight = (int)SCREEN.HEIGHT;
 
             //--- Add component for using GamerServices 
             this.Components.Add(new Microsoft.Xna.Framework.GamerServices.GamerServicesComponent(this));
@@ -101,7 +101,7 @@ namespace Xbox360Game
             //--- set language (English or Japanese) for system message. 
             if (System.Globalization.CultureInfo.CurrentCulture.Name == "ja-JP")
             {
-                comData.language = 1;
+                comData.language = (int)LANGUAGE.JAPANESE;
             }
 
         }
@@ -250,7 +250,7 @@ namespace Xbox360Game
                     if (select_language())
                     {
                         // Toggles 0 and 1, so language must stay in that range.
-                        comData.language = (byte)(1 - comData.language);
+                        comData.language = 1 - comData.language;
                     }
                     break;
 
@@ -545,7 +545,7 @@ namespace Xbox360Game
                     {
                         sound.pause(64, true);
                     }
-                    else if (comData.gameMode == 3)
+                    else if (comData.gameMode == MODE_EXIT)
                     {
                         sound.pause(64, true);
                     }
@@ -847,11 +847,11 @@ namespace Xbox360Game
 			// In trial mode, every screen but the title shows the trial background.
 			if( (comData.trial) && (backImg != 8) )
 			{
-				spriteBatch.Draw(txBackTrial, new Rectangle(0, 0, 1280, 720), new Color((byte)bgBright, (byte)bgBright, (byte)bgBright));						 
+				spriteBatch.Draw(txBackTrial, new Rectangle(0, 0, (int)SCREEN.WIDTH, (int)SCREEN.HEIGHT), new Color((byte)bgBright, (byte)bgBright, (byte)bgBright));						 
 			}
 			else
 			{
-                spriteBatch.Draw(txBack[backImg], new Rectangle(0, 0, 1280, 720), new Color((byte)bgBright, (byte)bgBright, (byte)bgBright));						 
+                spriteBatch.Draw(txBack[backImg], new Rectangle(0, 0, (int)SCREEN.WIDTH, (int)SCREEN.HEIGHT), new Color((byte)bgBright, (byte)bgBright, (byte)bgBright));						 
 			}
 			spriteBatch.End();
 		}
@@ -881,7 +881,7 @@ namespace Xbox360Game
             if (fadeAlpha != 0)
             {
                 spriteBatch.Begin();
-                spriteBatch.Draw(txFade, new Rectangle(0, 0, 1280, 720), new Color((byte)255, (byte)255, (byte)255, (byte)fadeAlpha));
+                spriteBatch.Draw(txFade, new Rectangle(0, 0, (int)SCREEN.WIDTH, (int)SCREEN.HEIGHT), new Color((byte)255, (byte)255, (byte)255, (byte)fadeAlpha));
                 spriteBatch.End();
             }
 
@@ -1254,7 +1254,7 @@ namespace Xbox360Game
             string title = "";
             string description="";
 
-            if (comData.language == 0)
+            if (comData.language == (int)LANGUAGE.ENGLISH)
             {
                 title = "High Score Updated";
                 description = "Input your name. \n (within 15 characters, \n  only A-Z/ a-z/ 0-9/ @/ _ / -/ ./)";
@@ -1453,16 +1453,16 @@ namespace Xbox360Game
 
         void set_highScore()
         {
-            comData.highScore[0].score = 1000000;
-            comData.highScore[1].score = 500000;
-            comData.highScore[2].score = 300000;
-            comData.highScore[3].score = 200000;
-            comData.highScore[4].score = 100000;
-            comData.highScore[5].score = 90000;
-            comData.highScore[6].score = 80000;
-            comData.highScore[7].score = 70000;
-            comData.highScore[8].score = 60000;
-            comData.highScore[9].score = 50000;
+            comData.highScore[0].score = (long)DEFAULT.HIGHSCORE1;
+            comData.highScore[1].score = (long)DEFAULT.HIGHSCORE2;
+            comData.highScore[2].score = (long)DEFAULT.HIGHSCORE3;
+            comData.highScore[3].score = (long)DEFAULT.HIGHSCORE4;
+            comData.highScore[4].score = (long)DEFAULT.HIGHSCORE5;
+            comData.highScore[5].score = (long)DEFAULT.HIGHSCORE6;
+            comData.highScore[6].score = (long)DEFAULT.HIGHSCORE7;
+            comData.highScore[7].score = (long)DEFAULT.HIGHSCORE8;
+            comData.highScore[8].score = (long)DEFAULT.HIGHSCORE9;
+            comData.highScore[9].score = (long)DEFAULT.HIGHSCORE10;
 
             comData.highScore[0].acount = "Nova42";
             comData.highScore[1].acount = "Pebble88";

@@ -7,7 +7,7 @@ namespace Xbox360Game
         /// <summary>
         /// Starting value of the top score to beat.
         /// </summary>
-        public long highScoreNow = 1000000;
+        public long highScoreNow = (long)DEFAULT.HIGHSCORE1;
         public cHighScore[] highScore = new cHighScore[10];
         public string[] gamerTag = new string[5];
 

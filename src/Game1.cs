@@ -485,7 +485,7 @@ namespace Xbox360Game
             //--- show storage device reselect screen
             if (EndStorageDevice) //--- check device selected
             {
-                for (n = 1; n < 5; n++)
+                for (n = 1; n < (byte)KEY.MAXDEV; n++)
                 {
                     if (key.get_isPushYKey(n, 65535))
                     {
@@ -503,7 +503,7 @@ namespace Xbox360Game
             bool ret = false;
 
             //--- Select Japanese/English (X key)
-            for (n = 1; n < 5; n++)
+            for (n = 1; n < (byte)KEY.MAXDEV; n++)
             {
                 if (key.get_isPushXKey(n, 65535))
                 {
@@ -520,7 +520,7 @@ namespace Xbox360Game
             bool ret = false;
             byte n = 1;
 
-            for (n = 1; n < 5; n++)
+            for (n = 1; n < (byte)KEY.MAXDEV; n++)
             {
                 if (key.get_isPushDownKey(n, 65535))
                 {
@@ -565,7 +565,7 @@ namespace Xbox360Game
             bool ret = false;
             byte n = 1;
 
-            for (n = 1; n < 5; n++)
+            for (n = 1; n < (byte)KEY.MAXDEV; n++)
             {
                 if (isCancelPush(n))
                 {
@@ -589,7 +589,7 @@ namespace Xbox360Game
         bool title_R()
         {
             bool ret = false;
-            for (byte n = 1; n < 5; n++)
+            for (byte n = 1; n < (byte)KEY.MAXDEV; n++)
             {
                 if (key.get_isPushRKey(n, 65535))
                 {
@@ -604,7 +604,7 @@ namespace Xbox360Game
         bool title_L()
         {
             bool ret = false;
-            for (byte n = 1; n < 5; n++)
+            for (byte n = 1; n < (byte)KEY.MAXDEV; n++)
             {
                 if (key.get_isPushLKey(n, 65535))
                 {
@@ -619,7 +619,7 @@ namespace Xbox360Game
         bool title_back()
         {
             bool ret = false;
-            for (byte n = 1; n < 5; n++)
+            for (byte n = 1; n < (byte)KEY.MAXDEV; n++)
             {
                 if (key.get_isPushBackKey(n, 65535))
                 {
@@ -633,7 +633,7 @@ namespace Xbox360Game
         bool title_etc()
         {
             bool ret = false;
-            for (byte n = 1; n < 5; n++)
+            for (byte n = 1; n < (byte)KEY.MAXDEV; n++)
             {
                 if ((key.get_isPushStartKey(n, 65535)) ||
                 (key.get_isPushRollAKey(n, 65535)) ||
@@ -1479,7 +1479,7 @@ namespace Xbox360Game
         }
         void reset_gamerTag()
         {
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < (int)KEY.MAXDEV; i++)
             {
                 comData.gamerTag[i] = DEFAULT_NAME;
             }

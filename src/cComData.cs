@@ -9,7 +9,7 @@ namespace Xbox360Game
         /// </summary>
         public long highScoreNow = (long)DEFAULT.HIGHSCORE1;
         public cHighScore[] highScore = new cHighScore[10];
-        public string[] gamerTag = new string[5];
+        public string[] gamerTag = new string[(int)KEY.MAXDEV];
 
         public byte gameMode;
 

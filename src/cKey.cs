@@ -314,36 +314,37 @@ namespace Xbox360Game
         }
 
         /// <summary>
-        /// Indexed by the device byte dev; five slots, so dev must be 0 to 4 or indexing throws.
+        /// Indexed by the device byte dev; KEY.MAXDEV slots, so dev must be 0 to 4 or indexing
+        /// throws.
         /// </summary>
-        bool[] keyLeft = new bool[5];
-        bool[] keyRight = new bool[5];
-        bool[] keyUp = new bool[5];
-        bool[] keyDown = new bool[5];
-        bool[] keyRollA = new bool[5];
-        bool[] keyRollB = new bool[5];
-        bool[] keyStart = new bool[5];
-        bool[] keyBack = new bool[5];
-        bool[] keyL = new bool[5];
-        bool[] keyR = new bool[5];
-        bool[] keyY = new bool[5];
-        bool[] keyX = new bool[5];
+        bool[] keyLeft = new bool[(int)KEY.MAXDEV];
+        bool[] keyRight = new bool[(int)KEY.MAXDEV];
+        bool[] keyUp = new bool[(int)KEY.MAXDEV];
+        bool[] keyDown = new bool[(int)KEY.MAXDEV];
+        bool[] keyRollA = new bool[(int)KEY.MAXDEV];
+        bool[] keyRollB = new bool[(int)KEY.MAXDEV];
+        bool[] keyStart = new bool[(int)KEY.MAXDEV];
+        bool[] keyBack = new bool[(int)KEY.MAXDEV];
+        bool[] keyL = new bool[(int)KEY.MAXDEV];
+        bool[] keyR = new bool[(int)KEY.MAXDEV];
+        bool[] keyY = new bool[(int)KEY.MAXDEV];
+        bool[] keyX = new bool[(int)KEY.MAXDEV];
 
         /// <summary>
         /// Repeat counters, one per device; 0 means a held key may fire again.
         /// </summary>
-        ushort[] keyCount_left = new ushort[5];
-        ushort[] keyCount_right = new ushort[5];
-        ushort[] keyCount_up = new ushort[5];
-        ushort[] keyCount_down = new ushort[5];
-        ushort[] keyCount_rollA = new ushort[5];
-        ushort[] keyCount_rollB = new ushort[5];
-        ushort[] keyCount_start = new ushort[5];
-        ushort[] keyCount_back = new ushort[5];
-        ushort[] keyCount_L = new ushort[5];
-        ushort[] keyCount_R = new ushort[5];
-        ushort[] keyCount_Y = new ushort[5];
-        ushort[] keyCount_X = new ushort[5];
+        ushort[] keyCount_left = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_right = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_up = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_down = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_rollA = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_rollB = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_start = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_back = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_L = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_R = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_Y = new ushort[(int)KEY.MAXDEV];
+        ushort[] keyCount_X = new ushort[(int)KEY.MAXDEV];
 
         /// <summary>
         /// Call once per frame for each device; it lowers every nonzero repeat counter by one and

@@ -49,8 +49,7 @@ namespace Xbox360Game
             {
                 // The D-pad or a stick tilt past half of its range counts as a press; the state is
                 // read a second time for the stick check.
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.DPad.Left == ButtonState.Pressed)
+                if (GamePad.GetState(idx).DPad.Left == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -75,8 +74,7 @@ namespace Xbox360Game
             public cPushStickRight(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushRight()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.DPad.Right == ButtonState.Pressed)
+                if (GamePad.GetState(idx).DPad.Right == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -105,8 +103,7 @@ namespace Xbox360Game
             public cPushStickUp(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushUp()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.DPad.Up == ButtonState.Pressed)
+                if (GamePad.GetState(idx).DPad.Up == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -131,8 +128,7 @@ namespace Xbox360Game
             public cPushStickDown(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushDown()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.DPad.Down == ButtonState.Pressed)
+                if (GamePad.GetState(idx).DPad.Down == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -150,8 +146,7 @@ namespace Xbox360Game
             public cPushStickButtonA(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushRollA()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.A == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.A == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -172,8 +167,7 @@ namespace Xbox360Game
             public cPushStickButtonB(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushRollB()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.B == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.B == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -194,8 +188,7 @@ namespace Xbox360Game
             public cPushStickButtonStart(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushStart()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.Start == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.Start == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -216,8 +209,7 @@ namespace Xbox360Game
             public cPushStickButtonBack(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushBack()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.Back == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.Back == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -238,8 +230,7 @@ namespace Xbox360Game
             public cPushStickButtonL(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushLB()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.LeftShoulder == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.LeftShoulder == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -260,8 +251,7 @@ namespace Xbox360Game
             public cPushStickButtonR(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushRB()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.RightShoulder == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.RightShoulder == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -282,8 +272,7 @@ namespace Xbox360Game
             public cPushStickButtonY(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushY()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.Y == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.Y == ButtonState.Pressed)
                 {
                     return true;
                 }
@@ -304,8 +293,7 @@ namespace Xbox360Game
             public cPushStickButtonX(PlayerIndex playerIndex) { idx = playerIndex; }
             public override bool pushX()
             {
-                GamePadState delX = GamePad.GetState(idx);
-                if (delX.Buttons.X == ButtonState.Pressed)
+                if (GamePad.GetState(idx).Buttons.X == ButtonState.Pressed)
                 {
                     return true;
                 }

@@ -540,7 +540,7 @@ namespace Xbox360Game
                 if (isStartPush(n))
                 {
                     field[0].KeyDevice = n;
-                    field[0].playerIndex = setPlayerIndex(n);
+                    field[0].playerIndex = get_dev2PlayerIndex(n);
                     if (is2Pmode())
                     {
                         sound.pause(64, true);
@@ -576,7 +576,7 @@ namespace Xbox360Game
                 if ( (n != field[0].KeyDevice) && (isStartPush(n)) )
                 {
                     field[1].KeyDevice = n;
-                    field[1].playerIndex = setPlayerIndex(n);
+                    field[1].playerIndex = get_dev2PlayerIndex(n);
                     sound.title_start(64);
                     ret = true;
                 }
@@ -1015,7 +1015,7 @@ namespace Xbox360Game
             return false;
         }
         //--- Convert device number to PlayerIndex
-		PlayerIndex setPlayerIndex(byte dev)
+		PlayerIndex get_dev2PlayerIndex(byte dev)
         {
             switch (dev)
             {
@@ -1336,7 +1336,7 @@ namespace Xbox360Game
 
                     for (int i = 0; i < SignedInGamer.SignedInGamers.Count; i++)
                     {
-                        if (SignedInGamer.SignedInGamers[i].PlayerIndex == setPlayerIndex(dev))
+                        if (SignedInGamer.SignedInGamers[i].PlayerIndex == get_dev2PlayerIndex(dev))
                         {
                             gamer = SignedInGamer.SignedInGamers[i];
                             break;

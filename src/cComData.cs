@@ -21,8 +21,7 @@ namespace Xbox360Game
             // Fills every slot so the table never holds null entries before any score is recorded.
             for (int i = 0; i < 10; i++)
             {
-                cHighScore hs = new cHighScore();
-                this.highScore[i] = hs;
+                this.highScore[i] = new cHighScore();
             }
         }
     }

@@ -30,9 +30,8 @@ namespace Xbox360Game
         /// </summary>
         public void set(UInt16 val)
         {
-            // Converts ms to frames at 60 fps, e.g. 500 ms gives 30. The Int16 cast wraps for
-            // large values.
-            count = (Int16)((val * 60) / 1000);
+            // Converts ms to frames at 60 fps, e.g. 500 ms gives 30.
+            count = (val * 60) / 1000;
         }
         /// <summary>
         /// decrementを行う。0になっていたらfalseを返す

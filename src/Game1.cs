@@ -457,8 +457,8 @@ namespace Xbox360Game
                     
                 //--- Game start
                 case 10:
-                    // Waits 2000 frame ticks of the delay counter, then fades out for 1000 before
-                    // the game starts.
+                    // Waits 2000 ms on the delay counter, then fades out for 1000 ms before the
+                    // game starts.
                     nextSubPhase();
                     delay.set(2000);
                     break;
@@ -1444,7 +1444,6 @@ namespace Xbox360Game
             // Counts frames in each second of real time; the count is reset every 1000 ms.
             if (t >= 1000)
             {
-                int fps = framePerSec;
                 framePerSec = 0;
                 t = 0;
             }

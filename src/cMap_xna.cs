@@ -54,7 +54,7 @@ namespace Xbox360Game
 				map.Delta_y += 1;
 				System.Threading.Thread.Sleep(18);
 			}
-			// Runs only after FineY reaches 500, resetting the level.
+			// Runs only after FineY reaches 500, resetting the cell.
 			map.init_cMap();
 		}
 	}

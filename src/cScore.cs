@@ -334,7 +334,8 @@ namespace Xbox360Game
         public void init_difficulty(bool vsmode)
         {
             // Tables are indexed by difficulty 0..3; a larger value throws IndexOutOfRange.
-            ushort[] needGzFlag = { (ushort)STAR_COUNT_GIZMO.EASY, (ushort)STAR_COUNT_GIZMO.NORMAL, (ushort)STAR_COUNT_GIZMO.HARD, (ushort)STAR_COUNT_GIZMO.HELL };
+            ushort[] needGzFlag = { (ushort)STAR_COUNT_GIZMO.EASY, (ushort)STAR_COUNT_GIZMO.NORMAL,
+                                    (ushort)STAR_COUNT_GIZMO.HARD, (ushort)STAR_COUNT_GIZMO.HELL };
             ushort[] levelTable = { (ushort)LEVEL.EASY, (ushort)LEVEL.NORMAL, (ushort)LEVEL.HARD, (ushort)LEVEL.HELL };
             long[] starTable = { (long)STAR_BONUS.EASY, (long)STAR_BONUS.NORMAL, (long)STAR_BONUS.HARD, (long)STAR_BONUS.HELL };
 

@@ -91,8 +91,8 @@ namespace Xbox360Game
         }
 
         /// <summary>
-        /// Passes -8 as the step and CHARA_SIZE as the span to value_hokan; the cell index and fine offset
-        /// are updated by reference, and the result of value_hokan is returned unchanged.
+        /// Passes -8 as the step and CHARA_SIZE as the span to value_hokan; the cell index and fine
+        /// offset are updated by reference, and the result of value_hokan is returned unchanged.
         /// </summary>
         public bool moveLeft()
         {
